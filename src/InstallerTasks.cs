@@ -186,7 +186,9 @@ namespace Cylarel.Schema.Extensions.EntityMapping
 
             if (mapperItem == null)
             {
-                mapperItem = AddElement(schemaImporterExtensions, "add");
+                // A new element, as AddElement would return another extension's entry.
+                mapperItem = config.OwnerDocument.CreateElement("add");
+                schemaImporterExtensions.AppendChild(mapperItem);
                 AddAttribute(mapperItem, "name", importer.FullName);
             }
 
