@@ -58,7 +58,7 @@ namespace Cylarel.Schema.Extensions.Tests
             {
                 standIn.Install();
 
-                Assert.Equal(1, standIn.Count("/configuration/*[1][self::configSections]" + Section.Substring("/configuration/configSections".Length)));
+                Assert.Equal(1, standIn.Count("/configuration/*[1][self::configSections]"));
             }
         }
 

@@ -88,20 +88,16 @@ namespace Cylarel.Schema.Extensions.Tests
         }
 
         /// <summary>The file as the configuration system sees it, without insignificant white space.</summary>
-        public static string Xml(string path)
+        public static string Xml(string path) => Load(path).OuterXml;
+
+        public int Count(string xpath) => Load(IdeConfigPath).SelectNodes(xpath).Count;
+
+        private static XmlDocument Load(string path)
         {
             XmlDocument document = new XmlDocument();
             document.Load(path);
 
-            return document.OuterXml;
-        }
-
-        public int Count(string xpath)
-        {
-            XmlDocument document = new XmlDocument();
-            document.Load(IdeConfigPath);
-
-            return document.SelectNodes(xpath).Count;
+            return document;
         }
 
         private string Run(string fileName, string arguments, string directory)
