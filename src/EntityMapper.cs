@@ -28,45 +28,45 @@ namespace Cylarel.Schema.Extensions.EntityMapping
             {
                 // The first item that matches wins, so later duplicates for the same name and
                 // namespace are ignored.
-                foreach (MapperItem mapper in Settings.MapperItems)
+                foreach (MapperItem item in Settings.MapperItems)
                 {
-                    if (mapper.XmlName == name &&
-                        mapper.XmlNamespace == ns)
+                    if (item.XmlName == name &&
+                        item.XmlNamespace == ns)
                     {
                         if (Settings.EnableLogging && !Settings.LogFailedAttemptsOnly)
                         {
                             LogAttempt(true, name, ns);
                         }
 
-                        foreach (AssemblyDependency dependancy in mapper.AssemblyDependencies)
+                        foreach (AssemblyDependency dependency in item.AssemblyDependencies)
                         {
                             if (Settings.EnableLogging && !Settings.LogFailedAttemptsOnly)
                             {
-                                LogMessage(string.Format("Imported assembly {0}", dependancy.AssemblyName));
+                                LogMessage(string.Format("Imported assembly {0}", dependency.AssemblyName));
                             }
 
                             // References and imports are added once for every matching type, and
                             // collection semantics decide duplicates.
-                            compileUnit.ReferencedAssemblies.Add(dependancy.AssemblyName);
+                            compileUnit.ReferencedAssemblies.Add(dependency.AssemblyName);
                         }
 
-                        foreach (NamespaceDependency dependancy in mapper.NamespaceDependencies)
+                        foreach (NamespaceDependency dependency in item.NamespaceDependencies)
                         {
                             if (Settings.EnableLogging && !Settings.LogFailedAttemptsOnly)
                             {
-                                LogMessage(string.Format("Imported namespace {0}", dependancy.Namespace));
+                                LogMessage(string.Format("Imported namespace {0}", dependency.Namespace));
                             }
 
-                            mainNamespace.Imports.Add(new CodeNamespaceImport(dependancy.Namespace));
+                            mainNamespace.Imports.Add(new CodeNamespaceImport(dependency.Namespace));
                         }
 
-                        string mapped = mapper.MapToType;
+                        string mapped = item.MapToType;
 
                         // Without mapToType the XML name itself is returned as the type name,
                         // which makes the generator use that name instead of creating a class.
                         if (string.IsNullOrEmpty(mapped))
                         {
-                            mapped = mapper.XmlName;
+                            mapped = item.XmlName;
                         }
 
                         if (Settings.EnableLogging && !Settings.LogFailedAttemptsOnly)
