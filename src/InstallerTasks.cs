@@ -179,8 +179,8 @@ namespace Cylarel.Schema.Extensions.EntityMapping
         {
             Type importer = typeof(EntityMapper);
 
-            XmlNode system_xml_serialization = AddElement(config, "system.xml.serialization");
-            XmlNode schemaImporterExtensions = AddElement(system_xml_serialization, "schemaImporterExtensions");
+            XmlNode serialization = AddElement(config, "system.xml.serialization");
+            XmlNode schemaImporterExtensions = AddElement(serialization, "schemaImporterExtensions");
 
             XmlNode mapperItem = schemaImporterExtensions.SelectSingleNode(string.Format(SerializationXPathFormat, importer.FullName));
 
@@ -297,12 +297,12 @@ namespace Cylarel.Schema.Extensions.EntityMapping
         {
             Type importer = typeof(EntityMapper);
 
-            XmlNode serializationExtensions = config.SelectSingleNode("system.xml.serialization");
+            XmlNode serialization = config.SelectSingleNode("system.xml.serialization");
 
             // Remove serialization configuration
-            if (serializationExtensions != null)
+            if (serialization != null)
             {
-                XmlNode schemaImporterExtensions = serializationExtensions.SelectSingleNode("schemaImporterExtensions");
+                XmlNode schemaImporterExtensions = serialization.SelectSingleNode("schemaImporterExtensions");
 
                 // Remove the specific extension element
                 if (schemaImporterExtensions != null)
@@ -318,16 +318,16 @@ namespace Cylarel.Schema.Extensions.EntityMapping
                     // Remove the collection element if no other extension configurations are present
                     if (!schemaImporterExtensions.HasChildNodes)
                     {
-                        serializationExtensions.RemoveChild(schemaImporterExtensions);
+                        serialization.RemoveChild(schemaImporterExtensions);
                         schemaImporterExtensions = null;
                     }
                 }
 
                 // Remove the system element if no other system configurations are present
-                if (!serializationExtensions.HasChildNodes)
+                if (!serialization.HasChildNodes)
                 {
-                    config.RemoveChild(serializationExtensions);
-                    serializationExtensions = null;
+                    config.RemoveChild(serialization);
+                    serialization = null;
                 }
             }
         }
