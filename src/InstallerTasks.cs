@@ -395,8 +395,8 @@ namespace Cylarel.Schema.Extensions.EntityMapping
         }
 
         /// <summary>
-        /// Depends on InstallationPath; when that is null, Path.Combine yields only the relative
-        /// "Common7\IDE\" part.
+        /// Depends on InstallationPath; when that is null, Path.Combine throws
+        /// ArgumentNullException.
         /// </summary>
         public string IDEConfigPath
         {
